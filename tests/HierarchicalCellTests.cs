@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using LevelGenerator.Example;
 using UnityEngine;
 using Xunit;
 
@@ -10,7 +11,7 @@ namespace LevelGenerator.Tests
 {
     public class HierarchicalCellTests
     {
-        private readonly Scene scene = Scene.Create();
+        private readonly LevelBuilder scene = Program.CreateScene();
 
         /// <summary>
         /// A block of 5 x 5 cells, laid out as a caller does: instantiate, Init, CreateLevelCells.
@@ -236,8 +237,8 @@ namespace LevelGenerator.Tests
             try
             {
                 // Before Init there is nothing to mark.
-                Scene.Call(scene.hCellPrefab, "OnDrawGizmosSelected");
-                Scene.Call(block, "OnDrawGizmosSelected");
+                Program.Call(scene.hCellPrefab, "OnDrawGizmosSelected");
+                Program.Call(block, "OnDrawGizmosSelected");
             }
             finally
             {
