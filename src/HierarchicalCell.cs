@@ -590,7 +590,7 @@ namespace LevelGenerator
                 }
                 else if (powerupPrefabs.Count == 1)
                 {
-                    PlaceSpecificPowerup(mapCells, 0, puCellMaterial, navmesh, startPos, puID);
+                    PlaceSpecificPowerup(mapCells, 0, puCellMaterial, navmesh, startPos, ref puID);
                 }
                 else
                 {
@@ -618,13 +618,13 @@ namespace LevelGenerator
                         Debug.LogError("Powerup Selection Error: You are doing it wrong!");
                     }
 
-                    PlaceSpecificPowerup(mapCells, selectIndex, puCellMaterial, navmesh, startPos, puID);
+                    PlaceSpecificPowerup(mapCells, selectIndex, puCellMaterial, navmesh, startPos, ref puID);
                 }
             }
         }
 
 
-        protected void PlaceSpecificPowerup(LDCell[,] mapCells, int powerupIndex, Material puCellMaterial, NavMeshSurface navmesh, Vector3 startPos, int puID)
+        protected void PlaceSpecificPowerup(LDCell[,] mapCells, int powerupIndex, Material puCellMaterial, NavMeshSurface navmesh, Vector3 startPos, ref int puID)
         {
             LDCell cell;
             IntVector2 selectCoords;
@@ -664,7 +664,7 @@ namespace LevelGenerator
                 powerup.transform.localPosition = new Vector3(0, 0.5f + 0.101f, 0);
             }
 
-            powerups.Add(powerup);
+            RegisterPowerup(powerup);
 
             // This relies on powerupTypes lining up with powerupPrefabs by index.
             cell.HasItem = powerupTypes[powerupIndex];
@@ -777,7 +777,6 @@ namespace LevelGenerator
 
 
                 cell.HasItem = ItemType.COVER;
-                HasHealthPack = true;
 
                 if (coverCellMaterial != null)
                 {

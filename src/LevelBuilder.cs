@@ -84,12 +84,16 @@ namespace LevelGenerator
 
             Vector3 startPos = HCells[0, 0].transform.position;
             int hpID = 0;
+            int block = 0;
             foreach (var hCell in HCells)
             {
                 hCell.PlaceHealthpack(MapCells, nrHealthPacks, hpCellMaterial, navmesh, startPos, ref hpID);
-                hCell.PlacePowerups(MapCells, nrPowerups, puCellMaterial, navmesh, startPos, 0);
-                hCell.PlaceCover(MapCells, nrCover, coverPrefab, coverCellMaterial, navmesh, startPos, 0);
+                // Each block numbers its power-ups and cover from its own range, so that names
+                // stay distinct across blocks.
+                hCell.PlacePowerups(MapCells, nrPowerups, puCellMaterial, navmesh, startPos, block * nrPowerups);
+                hCell.PlaceCover(MapCells, nrCover, coverPrefab, coverCellMaterial, navmesh, startPos, block * nrCover);
                 hCell.DeactivateCube();
+                block++;
             }
         }
     }

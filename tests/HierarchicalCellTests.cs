@@ -188,8 +188,11 @@ namespace LevelGenerator.Tests
 
             List<LDCell> cells = CellsWith(block, ItemType.DOUBLEDAMAGE);
             Assert.Equal(2, cells.Count);
-            Assert.All(cells, c => Assert.StartsWith("Powerup_DoubleDamage(Clone)_", c.transform.GetChild(2).name));
+            Assert.Equal(new[] { "Powerup_DoubleDamage(Clone)_7", "Powerup_DoubleDamage(Clone)_8" },
+                cells.Select(c => c.transform.GetChild(2).name).OrderBy(n => n));
             Assert.All(cells, c => Assert.Same(scene.puCellMaterial, c.GetComponent<Renderer>().material));
+
+            Assert.True(block.HasPowerup);
 
             block.powerupDistribution = new List<float> { 1, 0 };
             block.PlacePowerups(block.LevelCellGrid, 1, scene.puCellMaterial, scene.navmesh, block.transform.position, 9);
@@ -207,6 +210,7 @@ namespace LevelGenerator.Tests
             Assert.Equal("Cover(Clone)_4", cell.transform.GetChild(2).name);
             Assert.True(cell.AllNeighborsAreClosed(block.LevelCellGrid));
             Assert.Same(scene.coverCellMaterial, cell.GetComponent<Renderer>().material);
+            Assert.False(block.HasHealthPack);
         }
 
         [Fact]

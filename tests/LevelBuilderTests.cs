@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using LevelGenerator.Example;
 using Xunit;
 
@@ -23,6 +24,17 @@ namespace LevelGenerator.Tests
                 Assert.NotEmpty(hCell.OpenGates);
                 Assert.All(hCell.OpenGates, gate => Assert.Contains(hCell.Gates[(int)gate].coordinates, ground));
             }
+
+            // Items are named apart across the level.
+            List<string> names = new List<string>();
+            foreach (var cell in builder.MapCells)
+            {
+                if (cell.HasItem != ItemType.NONE)
+                {
+                    names.Add(cell.transform.GetChild(2).name);
+                }
+            }
+            Assert.Equal(names.Count, names.Distinct().Count());
         }
     }
 }
