@@ -48,7 +48,15 @@ namespace LevelGenerator
 
         public bool AllNeighborsAreOpen(LDCell[,] mapCells)
         {
-            return CountOpenNeighbors(mapCells, false) == GetNeighborCells(mapCells, false).Count;
+            foreach (var cell in GetNeighborCells(mapCells, false))
+            {
+                if (!cell.IsOpen)
+                {
+                    return false;
+                }
+            }
+
+            return true;
         }
 
         public bool AllNeighborsAreClosed(LDCell[,] mapCells)
