@@ -529,9 +529,9 @@ namespace LevelGenerator
                 while (attempts < tolerance && !CanSpawnAtCell(mapCells, cell, navmesh, startPos));
 
 
-                // When the tolerance is reached, the whole method stops, so the remaining packs
-                // are not placed.
-                if (attempts == tolerance)                              // did not find a suitable cell
+                // When the tolerance is reached and the last cell tried does not suit either, the
+                // whole method stops, so the remaining packs are not placed.
+                if (attempts == tolerance && !CanSpawnAtCell(mapCells, cell, navmesh, startPos))   // did not find a suitable cell
                 {
                     return;
                 }
@@ -612,10 +612,12 @@ namespace LevelGenerator
                         }
                     }
 
-                    // selectIndex stays at -1 when the weights sum to less than chance.
+                    // selectIndex stays at -1 when the weights sum to less than chance, and then no
+                    // power-up is placed for this draw.
                     if (selectIndex < 0)
                     {
                         Debug.LogError("Powerup Selection Error: You are doing it wrong!");
+                        continue;
                     }
 
                     PlaceSpecificPowerup(mapCells, selectIndex, puCellMaterial, navmesh, startPos, ref puID);
@@ -642,7 +644,7 @@ namespace LevelGenerator
             while (attempts < tolerance && !CanSpawnAtCell(mapCells, cell, navmesh, startPos));
 
 
-            if (attempts == tolerance)
+            if (attempts == tolerance && !CanSpawnAtCell(mapCells, cell, navmesh, startPos))
             {
                 return;
             }
@@ -746,7 +748,7 @@ namespace LevelGenerator
                 while (attempts < tolerance && !CanPlaceCoverAtCell(mapCells, cell, navmesh, startPos));
 
 
-                if (attempts == tolerance)                              // did not find a suitable cell
+                if (attempts == tolerance && !CanPlaceCoverAtCell(mapCells, cell, navmesh, startPos))   // did not find a suitable cell
                 {
                     return;
                 }

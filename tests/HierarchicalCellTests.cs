@@ -197,6 +197,11 @@ namespace LevelGenerator.Tests
             block.powerupDistribution = new List<float> { 1, 0 };
             block.PlacePowerups(block.LevelCellGrid, 1, scene.puCellMaterial, scene.navmesh, block.transform.position, 9);
             Assert.Equal("Powerup_Armor(Clone)_9", CellsWith(block, ItemType.ARMOR).Single().transform.GetChild(2).name);
+
+            // Weights that sum below the chance pick no power-up.
+            block.powerupDistribution = new List<float> { 0, 0 };
+            block.PlacePowerups(block.LevelCellGrid, 1, scene.puCellMaterial, scene.navmesh, block.transform.position, 10);
+            Assert.Equal(3, block.LevelCells.Count(c => c.HasItem != ItemType.NONE));
         }
 
         [Fact]
